@@ -36,6 +36,9 @@ namespace ReadingFileByBytes
             // output below the menu.
             string del = new string(' ', 4000);
             string mes = null;
+            // How many bytes the last read fell short of a full chunk: more than 0 only after the
+            // last chunk of the file was shorter than bytesForReading.
+            int shortOfChunk = 0;
 
             Console.ForegroundColor = ConsoleColor.Green;
             Console.WriteLine("Варинты действий:");
@@ -108,11 +111,12 @@ namespace ReadingFileByBytes
                             if (settingFile == '3')
                             {
                                 // Stepping back two chunks is needed because the previous read
-                                // already moved the position one chunk forward. With position 800
-                                // and chunk 400, it moves to 0 and rereads bytes 0–399. If that
+                                // already moved the position one chunk forward, or less by
+                                // shortOfChunk when it read the shorter last chunk. With position
+                                // 800 and chunk 400, it moves to 0 and rereads bytes 0–399. If that
                                 // would go below zero, it starts at the beginning instead.
-                                if (p.fileStream.Position - 2 * bytesForReading < 0) p.fileStream.Seek(0, SeekOrigin.Begin);
-                                else p.fileStream.Position = p.fileStream.Position - 2 * bytesForReading;
+                                if (p.fileStream.Position - 2 * bytesForReading + shortOfChunk < 0) p.fileStream.Seek(0, SeekOrigin.Begin);
+                                else p.fileStream.Position = p.fileStream.Position - 2 * bytesForReading + shortOfChunk;
                             }
                             
                             // This is the number of bytes left from the current position to the
@@ -127,6 +131,7 @@ namespace ReadingFileByBytes
                             else if (p.fileStream.Length - p.fileStream.Position <= bytesForReading) //Случай, когда надо прочитать часть файла
                             {
                                 p.fileStream.Read(bytesRead, 0, el);
+                                shortOfChunk = bytesForReading - el;
 
                                 switch (systemsForOutput)
                                 {
@@ -150,6 +155,7 @@ namespace ReadingFileByBytes
                             else //Случай, когда надо прочитать bytesForRead байтов
                             {
                                 p.fileStream.Read(bytesRead, 0, bytesForReading);
+                                shortOfChunk = 0;
 
                                 switch (systemsForOutput)
                                 {

@@ -123,15 +123,17 @@ public class ProgramTests : IDisposable
     }
 
     [Fact]
-    public void ReadPrevious_StepsBackAChunk_AndStopsAtTheStart()
+    public void ReadPrevious_StepsBackAChunk_AlsoAfterTheShortLastOne_AndStopsAtTheStart()
     {
         string file = DataFile("a.bin", 1, 2, 3, 4, 5);
 
-        var (_, parts) = Run($"{file}\n5" + "2\n" + "2" + "2" + "3" + "3" + "8");
+        var (_, parts) = Run($"{file}\n5" + "2\n" + "2" + "2" + "3" + "3" + "2" + "2" + "3" + "8");
 
         Assert.Equal("3 4", parts[3]);
         Assert.Equal("1 2", parts[4]);
         Assert.Equal("1 2", parts[5]);
+        Assert.Equal("5 Достигнут конец файла", parts[7]);
+        Assert.Equal("3 4", parts[8]);
     }
 
     [Fact]
