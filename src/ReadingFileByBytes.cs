@@ -235,9 +235,12 @@ namespace ReadingFileByBytes
                         {
                             try
                             {
-                                // nameOfFile changes only after the stream opens without an
-                                // exception, so a failed open keeps the previous name.
+                                // nameOfFile changes, and the previous stream is closed, only after
+                                // the new stream opens without an exception, so a failed open keeps
+                                // the previous file.
+                                FileStream oldStream = p.fileStream;
                                 p.fileStream = new FileStream(enteredName, FileMode.Open, FileAccess.Read);
+                                if (oldStream != null) oldStream.Close();
                                 Console.WriteLine("Файл открыт");
                                 nameOfFile = enteredName;
                             }
