@@ -150,9 +150,9 @@ namespace ReadingFileByBytes
                                         break;
                                 }
                                 Console.WriteLine();
-                                Console.WriteLine("Достигнут конец файла"); //Вывод сообщения о достижении конца файла на случай, если требуется прочитать автоматически менее чем bytesForread байтов
+                                Console.WriteLine("Достигнут конец файла"); //Вывод сообщения о достижении конца файла на случай, если требуется прочитать автоматически менее чем bytesForReading байтов
                             }
-                            else //Случай, когда надо прочитать bytesForRead байтов
+                            else //Случай, когда надо прочитать bytesForReading байтов
                             {
                                 p.fileStream.Read(bytesRead, 0, bytesForReading);
                                 shortOfChunk = 0;
