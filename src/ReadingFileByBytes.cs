@@ -246,11 +246,11 @@ namespace ReadingFileByBytes
                             }
                             catch (IOException ex)
                             {
-                                mes = ("Ошибка чтения. " + ex.Message);
+                                mes = "Ошибка чтения. " + ex.Message;
                             }
                             catch (Exception ex)
                             {
-                                mes = (ex.Message);
+                                mes = ex.Message;
                             }
                         }
                         break;
